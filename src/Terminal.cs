@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.IO;
 using System.Text;
@@ -492,6 +493,11 @@ namespace Elmerex.FlashProgrammer.Common
 		{
 			// The trace file is written whether or not ShowTraceLog is set. ShowTraceLog only
 			// controls the console echo, and that echo also lands in the result log.
+			// ShowTraceTime prefixes the date and time to the file and the echo alike.
+			if (ShowTraceTime)
+			{
+				value = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.fff ", CultureInfo.InvariantCulture) + value;
+			}
 			TraceLog.WriteLog(value); //ログファイルに文字列を書き込む
 			if (ShowTraceLog)
 			{
@@ -508,8 +514,8 @@ namespace Elmerex.FlashProgrammer.Common
 		/// <param name="isBigEndian">表示する順番</param>
 		public static void ViewMemory(uint startAddress, byte[] data, uint viewSize, bool isBigEndian)
 		{
-			// Empty data gives startAddress - 1. At startAddress 0 this wraps to 0xFFFFFFFF, and
-			// the loop would then read past data.
+			// Empty data gives startAddress - 1, which wraps to 0xFFFFFFFF at startAddress 0, so
+			// the loop below runs only when there is data.
 			uint endAddress = (uint)(startAddress + data.Length - 1);//終了アドレス
 			uint viewStartAddress = ((startAddress / 16) * 16);//表示開始アドレス アドレスを16の倍数で下丸める
 
@@ -535,7 +541,7 @@ namespace Elmerex.FlashProgrammer.Common
 			// startAddress print as blank cells. Example: startAddress 0x1003, 3 bytes, viewSize 1
 			// gives one row "00001000 | " with three blank cells, then 03 04 05; endAddress is
 			// 0x1005.
-			for (ulong addr = viewStartAddress; addr <= endAddress; addr += viewSize)
+			for (ulong addr = viewStartAddress; data.Length > 0 && addr <= endAddress; addr += viewSize)
 			{
 				if (line.Length == 0)
 				{

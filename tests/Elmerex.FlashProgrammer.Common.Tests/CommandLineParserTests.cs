@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Elmerex.FlashProgrammer.Common.CommandLine;
 using Xunit;
 
@@ -136,7 +135,7 @@ namespace Elmerex.FlashProgrammer.Common.Tests
                 Assert.Contains("  -ser, -serial <number>        : Serial number", before);
                 Assert.Contains("<speed> : slow or fast", before);
                 // Both commands' file parameter is listed once, under Parameters.
-                Assert.Single(before.Split(Environment.NewLine).Where(s => s.Contains("Hex or binary file")));
+                Assert.Single(before.Split(Environment.NewLine), s => s.Contains("Hex or binary file"));
                 Assert.Contains("Parameters:" + Environment.NewLine + "  <file>", before);
                 Assert.Contains("Examples:" + Environment.NewLine + "  > flash -write -map 0 FF app.bin", before);
 
