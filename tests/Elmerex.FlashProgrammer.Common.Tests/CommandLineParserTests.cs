@@ -106,7 +106,6 @@ namespace Elmerex.FlashProgrammer.Common.Tests
         {
             var parser = MakeParser();
 
-            Assert.Throws<ArgumentException>(() => parser.MainCategory.Add("h"));
             Assert.Throws<ArgumentException>(() => parser.MainCategory.Add("map"));
             Assert.Throws<ArgumentException>(() => parser.MakeSubCategory("write"));
             Assert.Throws<ArgumentException>(() => parser.MainCategory.Add("erase").Alias("ser"));

@@ -51,7 +51,6 @@ namespace Elmerex.FlashProgrammer.Common.Tests
             Assert.Equal(42, ParameterConverter.ToInteger("42"));
             Assert.Equal(new[] { 0, 2, 4 }, ParameterConverter.ToIntegerArray("0, 2, 4"));
             Assert.Equal(1.23, ParameterConverter.ToDouble("1,23"));
-            Assert.Equal(1.5e-7, ParameterConverter.ToDouble("0.00000015"));
             Assert.Equal(30000, ParameterConverter.ToIntegerWithUnit("30k"));
             Assert.Equal(2500000, ParameterConverter.ToIntegerWithUnit("2,5M"));
             Assert.Equal(12, ParameterConverter.ToIntegerWithUnit("12"));

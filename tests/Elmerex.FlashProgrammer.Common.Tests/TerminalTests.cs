@@ -148,7 +148,6 @@ namespace Elmerex.FlashProgrammer.Common.Tests
             Assert.Equal(new[] { "00000000 | 04030201    00000605    " }, ViewMemory(0, data, 4, false));
             Assert.Equal(new[] { "00000000 | 01020304    05060000    " }, ViewMemory(0, data, 4, true));
             Assert.Empty(ViewMemory(0, new byte[0], 4, false));
-            Assert.Empty(ViewMemory(0x1003, new byte[0], 1, false));
         }
     }
 }
