@@ -278,11 +278,12 @@ namespace Elmerex.FlashProgrammer.Common.CommandLine
                 // "Parameters:", and is not repeated below each option.
                 void actionOption(CommandLineData opt)
                 {
-                    Display.WriteUsageLine(opt);
+                    if (!opt.IsGlobalOption)
+                        Display.WriteUsageLine(opt);
 
                     if (opt.IsGlobalHelpText)
                         globalParameterHelp.Add(opt);
-                    else
+                    else if (!opt.IsGlobalOption)
                         Display.WriteParamUsageLine(opt);
                 }
 
@@ -415,7 +416,7 @@ namespace Elmerex.FlashProgrammer.Common.CommandLine
                     info.ProcessOption = "";
                     info.ProcessParamNo = 0;
                 }
-                else if (info.ProcessParamNo >= GetOption(info.ProcessOption, SelectedCategory).Parameters.Count)
+                else if (HasOption(info.ProcessOption, SelectedCategory) && info.ProcessParamNo >= GetOption(info.ProcessOption, SelectedCategory).Parameters.Count)
                 {
                     info.ProcessOption = "";
                     info.ProcessParamNo = 0;

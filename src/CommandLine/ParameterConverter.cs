@@ -18,7 +18,7 @@ namespace Elmerex.FlashProgrammer.Common.CommandLine
         {
             // Keys are lowercased before lookup, so the table's keys must be stored in lowercase
             // or they can never match.
-            string key = value.ToLower();
+            string key = value.ToLowerInvariant();
             if (!valueTable.ContainsKey(key))
             {
                 throw new ArgumentException(Messages.Cli.InvalidValue(value));
@@ -124,10 +124,10 @@ namespace Elmerex.FlashProgrammer.Common.CommandLine
         // - If the 'value' can't be converted, this method throw an exception.
         public static uint[] ToUIntArray(string value)
         {
-            // Empty entries are dropped, so "10,,20" yields two values. A whitespace-only entry
-            // reaches ToUInt and becomes 0, so "1, ,2" yields {1, 0, 2}.
+            // Empty entries are dropped, so "10,,20" yields two values. Entries are trimmed, so
+            // "100, 1FF" works, and a whitespace-only entry becomes 0, so "1, ,2" yields {1, 0, 2}.
             return value.Split(separator:',', StringSplitOptions.RemoveEmptyEntries)
-                        .Select(ToUInt)
+                        .Select(s => ToUInt(s.Trim()))
                         .ToArray();
         }
 

@@ -26,6 +26,8 @@ namespace Elmerex.FlashProgrammer.Common.Tests
 
             var range = ParameterConverter.ToAddressRange("100,1FF");
             Assert.Equal((0x100u, 0x1FFu), (range.Start, range.End));
+            range = ParameterConverter.ToAddressRange("100, 1FF");
+            Assert.Equal((0x100u, 0x1FFu), (range.Start, range.End));
             var list = ParameterConverter.ToAddressRangeList("0,FF,100,100");
             Assert.Equal(new[] { (0u, 0xFFu), (0x100u, 0x100u) }, list.Select(s => (s.Start, s.End)));
         }
