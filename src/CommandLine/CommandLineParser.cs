@@ -131,9 +131,9 @@ namespace Elmerex.FlashProgrammer.Common.CommandLine
 
         private static void ValidateSpecifiedOption(IEnumerable<CommandLineData> options)
         {
-            var unSpaecifyOption = options.FirstOrDefault(s => !s.Specified);
-            if (unSpaecifyOption != null)
-                throw new ArgumentException(Messages.Cli.RequiredOption(unSpaecifyOption.Name));
+            var unspecifiedOption = options.FirstOrDefault(s => !s.Specified);
+            if (unspecifiedOption != null)
+                throw new ArgumentException(Messages.Cli.RequiredOption(unspecifiedOption.Name));
         }
 
         private static void ValidateSpecifiedParameter(CommandLineData commandLineData)
