@@ -229,8 +229,7 @@ namespace Elmerex.FlashProgrammer.Common.CommandLine
 
         public void ShowUsage()
         {
-            var opt = SelectedCategory;
-            var categoryIsEmpty = string.IsNullOrWhiteSpace(opt);
+            var categoryIsEmpty = string.IsNullOrWhiteSpace(SelectedCategory);
 
             Display.Write("Usage: " + CommandName + " ");
 
@@ -238,13 +237,13 @@ namespace Elmerex.FlashProgrammer.Common.CommandLine
             {
                 // Before a command is chosen this prints a placeholder. After a command is chosen
                 // it prints that command's flag.
-                Display.Write(categoryIsEmpty ? "[command] " : $"{DisplaySeparatorChar}{opt} ");
+                Display.Write(categoryIsEmpty ? "[command] " : $"{DisplaySeparatorChar}{SelectedCategory} ");
             }
             Display.Write("[options...] ");
 
-            if (HasGlobalOption(opt))
+            if (HasGlobalOption(SelectedCategory))
             {
-                var globalOption = GetGlobalOption(opt);
+                var globalOption = GetGlobalOption(SelectedCategory);
 
                 if (!globalOption.IsRequired)
                     Display.Write("[");
@@ -307,7 +306,7 @@ namespace Elmerex.FlashProgrammer.Common.CommandLine
             else
             {
                 Display.WriteLine("Options:");
-                foreach (var optsOption in GetAllOptions(opt).Where(s => !s.IsGlobalOption && !IsCategoryOption(s.Name)))
+                foreach (var optsOption in GetAllOptions(SelectedCategory).Where(s => !s.IsGlobalOption && !IsCategoryOption(s.Name)))
                 {
                     Display.WriteUsageLine(optsOption);
 
@@ -319,9 +318,9 @@ namespace Elmerex.FlashProgrammer.Common.CommandLine
                 Display.WriteLine("");
             }
 
-            if (HasGlobalOption(opt))
+            if (HasGlobalOption(SelectedCategory))
             {
-                var globalOption = GetGlobalOption(opt);
+                var globalOption = GetGlobalOption(SelectedCategory);
                 if (globalOption.IsGlobalHelpText)
                 {
                     globalParameterHelp.Add(globalOption);
