@@ -264,8 +264,7 @@ namespace Elmerex.FlashProgrammer.Common.CommandLine
 
                 // The body may be a decimal, so "1.5K" gives 1.5 * 1000 = 1500 and "2,5M" gives
                 // 2500000.
-                int returnValue = ToIntegerWithFloatingPoint(body, unit);
-                return returnValue;
+                return ToIntegerWithFloatingPoint(body, unit);
             }
             catch (Exception e)
             {
